@@ -2,6 +2,12 @@ using System.Collections.Generic;
 using System.Drawing;
 
 namespace PrinterTicket {
+    internal enum TicketAlignment {
+        Left,
+        Center,
+        Right
+    }
+
     internal abstract class TicketElement {
     }
 

@@ -45,6 +45,9 @@ namespace PrinterTicket
             public string fechalimite { get; set; }
             public string impoexo { get; set; }
             public string descyreb { get; set; }
+            public string direccion { get; set; }
+            public string vendedor { get; set; }
+            public string fechavence { get; set; }
             public List<Detail> details { get; set; }
         }
 
@@ -80,6 +83,7 @@ namespace PrinterTicket
             public decimal descvl { get; set; }
             public string isvprc { get; set; }
             public decimal total { get; set; }
+            public string pt { get; set; }
         }
 
         public class Cobro
