@@ -4,8 +4,10 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Threading;
+using System.Windows.Forms;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
@@ -46,8 +48,14 @@ namespace PrinterTicket.Tests {
         }
 
         /// <summary>
+        /// The text of the last message box that PrintedText closed, or null.
+        /// </summary>
+        public static string Box;
+
+        /// <summary>
         /// Runs the action and returns the text of each PDF that cups-pdf wrote for it, waiting
-        /// up to 30 seconds for at least one when expectPdf is set.
+        /// up to 30 seconds for at least one when expectPdf is set. A message box that the action
+        /// shows is closed and its text kept in Box, so no test waits on one.
         /// </summary>
         public static List<string> PrintedText(Action action, bool expectPdf = true) {
             Directory.CreateDirectory(PdfFolder);
@@ -55,7 +63,10 @@ namespace PrinterTicket.Tests {
             // file: a file counts as new when it is written after the action starts.
             DateTime start = DateTime.Now;
             File.Delete(DrawerFile);
-            action();
+            Box = null;
+            using (WhenOpen<Form>(box => { Box = (string)Field(box, "msgbox_text"); box.Close(); }, "MessageBoxForm")) {
+                action();
+            }
 
             DateTime deadline = DateTime.Now.AddSeconds(expectPdf ? 30 : 5);
             List<string> texts = new List<string>();
@@ -82,6 +93,46 @@ namespace PrinterTicket.Tests {
                 process.WaitForExit();
                 return text;
             }
+        }
+
+        /// <summary>
+        /// Once a form of type T opens on this thread's message loop, hands it to the action, so a
+        /// test can work a modal window as a person would. Mono's message box is found by its
+        /// type name, MessageBoxForm.
+        /// </summary>
+        public static System.Windows.Forms.Timer WhenOpen<T>(Action<T> action, string typeName = null) where T : Form {
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 200 };
+            timer.Tick += delegate {
+                T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => typeName == null || f.GetType().Name == typeName);
+                if (form != null && form.Visible) {
+                    timer.Dispose();
+                    action(form);
+                }
+            };
+            timer.Start();
+            return timer;
+        }
+
+        public static void Click(Control parent, string text) {
+            foreach (Control control in parent.Controls) {
+                if (control is Button && control.Text == text) {
+                    ((Button)control).PerformClick();
+                    return;
+                }
+                Click(control, text);
+            }
+        }
+
+        public static object Field(object target, string name) {
+            return target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
+        }
+
+        public static object Call(Type type, string name, params object[] args) {
+            return type.GetMethod(name, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, args);
+        }
+
+        public static string Setting(string file) {
+            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file);
         }
 
         public static byte[] DrawerBytes() {

@@ -140,10 +140,9 @@ namespace PrinterTicket
         {
             try
             {
-                // RemoveEmptyEntries drops empty segments, so an empty part between two pipes
-                // shifts every later part down one index. The part positions below then point at
-                // the wrong data.
-                string[] splitted = jsontext.Split(new string[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
+                // Empty parts are kept, so an empty part between two pipes keeps every later part at
+                // its own index.
+                string[] splitted = jsontext.Split(new string[] { "|" }, StringSplitOptions.None);
                 // The message must hold five pipe-separated parts: 0 header, 1 detail list, 2
                 // payment, 3 company and 4 document type.
                 if (splitted.Length < 5)
