@@ -67,6 +67,7 @@ namespace PrinterTicket.Tests {
             List<string> pdfs = TicketJobs.PrintedText(() => TicketJobs.Call(typeof(Program), "Main", new object[] { new[] { TicketJobs.Message(Header, Details, Payment, Company, "Factura") } }), printed > 0);
 
             Assert.Equal(printed, pdfs.Count);
+            Assert.Null(TicketJobs.Box);
         }
     }
 }

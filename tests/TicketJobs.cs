@@ -54,7 +54,7 @@ namespace PrinterTicket.Tests {
 
         /// <summary>
         /// Runs the action and returns the text of each PDF that cups-pdf wrote for it, waiting
-        /// up to 30 seconds for at least one when expectPdf is set. A message box that the action
+        /// up to 30 seconds for one when expectPdf is set and 5 otherwise. A message box that the action
         /// shows is closed and its text kept in Box, so no test waits on one.
         /// </summary>
         public static List<string> PrintedText(Action action, bool expectPdf = true) {
@@ -72,7 +72,7 @@ namespace PrinterTicket.Tests {
             List<string> texts = new List<string>();
             while (DateTime.Now < deadline) {
                 string[] fresh = Directory.GetFiles(PdfFolder, "*.pdf").Where(f => File.GetLastWriteTime(f) >= start).ToArray();
-                if (fresh.Length > 0 && expectPdf) {
+                if (fresh.Length > 0) {
                     Thread.Sleep(1000);
                     foreach (string pdf in fresh) {
                         texts.Add(PdfText(pdf));
