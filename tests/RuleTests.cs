@@ -41,6 +41,16 @@ namespace PrinterTicket.Tests {
         }
 
         [Fact]
+        public void LetterInvoicePrintsTheAddressUnderTheClient() {
+            clsDocs.Sale sale = new clsDocs.Sale { nombre = "JUAN PEREZ", direccion = "COLONIA PALMIRA" };
+            string pdf = Assert.Single(TicketJobs.PrintedText(() => LxFacturaPrinter.Print(TicketJobs.Printer, sale, null, null)));
+            string[] lines = pdf.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+
+            Assert.Equal("JUAN PEREZ", lines[0].Trim());
+            Assert.StartsWith("COLONIA", lines[1]);
+        }
+
+        [Fact]
         public void DescomprimirRefusesTextThatIsNotBase64() {
             Assert.Throws<FormatException>(() => GZ.Descomprimir("esto no es base64!"));
         }

@@ -318,7 +318,7 @@ namespace PrinterTicket
             public TextBox Hora { get; } = new TextBox(124f, 72f, 22f, 5f, 10.5f, StringAlignment.Near);
             public TextBox NumeroFactura { get; } = new TextBox(177f, 72f, 20f, 5f, 10.5f, StringAlignment.Near);
             public TextBox Cliente { get; } = new TextBox(24f, 80f, 116f, 5f, 10.5f, StringAlignment.Near);
-            public TextBox Direccion { get; } = new TextBox(177f, 22f, 114f, 4f, 9.8f, StringAlignment.Near, 4f);
+            public TextBox Direccion { get; } = new TextBox(24f, 87f, 114f, 4f, 9.8f, StringAlignment.Near, 4f);
             public TextBox Vendedor { get; } = new TextBox(135f, 82f, 34f, 5f, 10.5f, StringAlignment.Near);
             public TextBox Vence { get; } = new TextBox(167f, 82f, 24f, 5f, 10.5f, StringAlignment.Near);
         }
