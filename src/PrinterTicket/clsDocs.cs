@@ -153,43 +153,43 @@ namespace PrinterTicket
                 // passes the length check but prints nothing.
                 if (splitted[4] == "Factura")
                 {
-                    Sale val = JsonConvert.DeserializeObject<Sale>(splitted[0]);
+                    Sale sale = JsonConvert.DeserializeObject<Sale>(splitted[0]);
                     Cobro pago = JsonConvert.DeserializeObject<Cobro>(splitted[2]);
                     Empresa emp = JsonConvert.DeserializeObject<Empresa>(splitted[3]);
                     List<Detail> details = JsonConvert.DeserializeObject<List<Detail>>(splitted[1]);
-                    Factura(val, pago, emp, details, config);
+                    Factura(sale, pago, emp, details, config);
                 }
                 else if (splitted[4] == "Facturacopia")
                 {
-                    Sale val2 = JsonConvert.DeserializeObject<Sale>(splitted[0]);
-                    Cobro pago2 = JsonConvert.DeserializeObject<Cobro>(splitted[2]);
-                    Empresa emp2 = JsonConvert.DeserializeObject<Empresa>(splitted[3]);
-                    List<Detail> details2 = JsonConvert.DeserializeObject<List<Detail>>(splitted[1]);
-                    FacturaCopia(val2, pago2, emp2, details2, config);
+                    Sale sale = JsonConvert.DeserializeObject<Sale>(splitted[0]);
+                    Cobro pago = JsonConvert.DeserializeObject<Cobro>(splitted[2]);
+                    Empresa emp = JsonConvert.DeserializeObject<Empresa>(splitted[3]);
+                    List<Detail> details = JsonConvert.DeserializeObject<List<Detail>>(splitted[1]);
+                    FacturaCopia(sale, pago, emp, details, config);
                 }
                 // Proforma reads only parts 0, 1 and 3. A company part that is blank or unreadable
                 // gives a null company, and the slip falls back to the logo instead of failing.
-                if (splitted[4].ToString() == "Proforma")
+                if (splitted[4] == "Proforma")
                 {
-                    Proforma profor = JsonConvert.DeserializeObject<Proforma>(splitted[0].ToString());
-                    List<Detail> details3 = JsonConvert.DeserializeObject<List<Detail>>(splitted[1].ToString());
+                    Proforma profor = JsonConvert.DeserializeObject<Proforma>(splitted[0]);
+                    List<Detail> details = JsonConvert.DeserializeObject<List<Detail>>(splitted[1]);
                     Empresa empresa = splitted.Length > 3 ? TryDeserialize<Empresa>(splitted[3]) : null;
-                    Proformas(profor, empresa, details3, config);
+                    Proformas(profor, empresa, details, config);
 
                 }
                 else if (splitted[4] == "Recibo")
                 {
                     Rec reci = JsonConvert.DeserializeObject<Rec>(splitted[0]);
-                    Cobro pago3 = JsonConvert.DeserializeObject<Cobro>(splitted[2]);
-                    Empresa emp3 = JsonConvert.DeserializeObject<Empresa>(splitted[3]);
-                    List<Detail> details4 = JsonConvert.DeserializeObject<List<Detail>>(splitted[1]);
-                    Recibo(reci, pago3, emp3, details4, config);
+                    Cobro pago = JsonConvert.DeserializeObject<Cobro>(splitted[2]);
+                    Empresa emp = JsonConvert.DeserializeObject<Empresa>(splitted[3]);
+                    List<Detail> details = JsonConvert.DeserializeObject<List<Detail>>(splitted[1]);
+                    Recibo(reci, pago, emp, details, config);
                 }
                 else if (splitted[4] == "Comanda")
                 {
                     Com coma = JsonConvert.DeserializeObject<Com>(splitted[0]);
-                    List<Detail> details5 = JsonConvert.DeserializeObject<List<Detail>>(splitted[1]);
-                    Comanda(coma, details5, config);
+                    List<Detail> details = JsonConvert.DeserializeObject<List<Detail>>(splitted[1]);
+                    Comanda(coma, details, config);
                 }
 
             }
