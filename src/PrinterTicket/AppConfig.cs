@@ -42,7 +42,7 @@ namespace PrinterTicket
             string json = JsonConvert.SerializeObject(this, Formatting.Indented);
             File.WriteAllText(ConfigPath, json);
 
-            // Legacy kompatibilitas (printer.txt).
+            // printer.txt keeps the printer name for older versions that read it.
             File.WriteAllText(GetLegacyPrinterPath(), PrinterName ?? string.Empty);
         }
 
@@ -70,7 +70,7 @@ namespace PrinterTicket
 
             cfg.ConfigPath = path;
 
-            // Fallback baca printer.txt lama bila JSON belum punya printer.
+            // Falls back to the old printer.txt when the JSON holds no printer.
             if (string.IsNullOrWhiteSpace(cfg.PrinterName))
             {
                 string legacy = GetLegacyPrinterPath();

@@ -229,7 +229,7 @@ namespace PrinterTicket {
         /// rounded to 315.
         /// </summary>
         private static int MmToHundredths(int mm) {
-            return (int)System.Math.Round((decimal)mm / 25.4m * 100m);
+            return (int)System.Math.Round(mm / 25.4m * 100m);
         }
     }
 }
